@@ -1,0 +1,9 @@
+namespace LANNOLOR.Amelia.Tools.Constants
+{
+    /// <summary>
+    /// UIExtensionSites names
+    /// </summary>
+    public class UIExtensionSiteNames : LANNOLOR.Amelia.Tools.Interface.Constants.UIExtensionSiteNames
+    {
+    }
+}
