@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using LANNOLOR.Amelia.DataModule.Services.DataSource;
 using LANNOLOR.Amelia.SharedComponents;
 using GeoAPI.Geometries;
-using LANNOLOR.Generic.MikeZero.DFS;
 
 namespace LANNOLOR.Amelia.Tools.Services
 {

@@ -6,8 +6,6 @@ using LANNOLOR.Amelia.DataModule.Interface.Services;
 using LANNOLOR.Amelia.Infrastructure.Interface.Services;
 using LANNOLOR.Amelia.MapView.Interface.Services;
 using LANNOLOR.Amelia.Tools.Interface.Services;
-using LANNOLOR.Amelia.SharedComponents.Services;
-using LANNOLOR.Amelia.Tools.ReportingUI.Services;
 using Microsoft.Practices.CompositeUI;
 using Microsoft.Practices.CompositeUI.SmartParts;
 namespace LANNOLOR.Amelia.Tools.Services

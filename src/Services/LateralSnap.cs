@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using LANNOLOR.Amelia.SharedComponents;
-using LANNOLOR.Amelia.SharedComponents.Services;
 using Microsoft.Practices.CompositeUI;
 using LANNOLOR.Amelia.Tools.Interface.Services;
 using LANNOLOR.Amelia.MapView.Interface.Services;
 using LANNOLOR.Amelia.DataModule.Interface.Services;
 using System.Windows.Forms;
-using LANNOLOR.Amelia.Tools.ReportingUI.Services;
 
 namespace LANNOLOR.Amelia.Tools.Services
 {
