@@ -931,8 +931,8 @@ namespace LANNOLOR.Amelia.Tools
         [EventSubscription(EventTopicNames.UpdateSimSummaryTools, ThreadOption.UserInterface)]
         public void OnUpdateSimSummaryTools(object sender, EventArgs e)
         {
-            // Both statuses come from the helpers below, which return Disabled, so after this
-            // event both buttons are disabled.
+            // Both statuses come from the helpers below: a button is enabled exactly when its
+            // file exists.
             WorkItem.Commands[Commands.ToolSummaryCommand].Status = GetSummaryEnabled();
             WorkItem.Commands[Commands.ToolErrorLogCommand].Status = GetErrorLogEnabled();
         }
@@ -955,8 +955,7 @@ namespace LANNOLOR.Amelia.Tools
         /// <returns></returns>
         private CommandStatus GetErrorLogEnabled()
         {
-            // Returns Disabled regardless of project state.
-            return CommandStatus.Disabled;
+            return File.Exists(GetErrorLogFileName()) ? CommandStatus.Enabled : CommandStatus.Disabled;
         }
         /// <summary>
         /// check whether summary view is enabled
@@ -964,8 +963,7 @@ namespace LANNOLOR.Amelia.Tools
         /// <returns></returns>
         private CommandStatus GetSummaryEnabled()
         {
-            // Returns Disabled regardless of project state.
-            return CommandStatus.Disabled;
+            return File.Exists(GetSummaryFileName()) ? CommandStatus.Enabled : CommandStatus.Disabled;
         }
 
 
@@ -984,6 +982,21 @@ namespace LANNOLOR.Amelia.Tools
 
         [CommandHandler(Commands.ToolErrorLogCommand)]
         public void toolErrorLog_ItemClick(object sender, EventArgs e)
+        {
+            string fileName = GetErrorLogFileName();
+
+            // Process.Start on a file path opens it with the program associated with its
+            // extension, which for .html is the default browser.
+            if (File.Exists(fileName))
+                Process.Start(fileName);
+            else
+                MessageBox.Show("Error log file doesn't exist");
+        }
+
+        /// <summary>
+        /// The error log file of the engine mode, else the project's _ErrorLog.html.
+        /// </summary>
+        private string GetErrorLogFileName()
         {
             IDataTableContainer data = WorkItem.Services.Get<IDataTableContainer>();
             IProjectFileOperations pFO = WorkItem.Services.Get<IProjectFileOperations>();
@@ -1024,17 +1037,26 @@ namespace LANNOLOR.Amelia.Tools
                 // appended. For example, C:\Work\Net.prj gives C:\Work\Net_ErrorLog.html.
                 fileName = Path.GetDirectoryName(pFO.ProjectFilePath) + "\\" + Path.GetFileNameWithoutExtension(pFO.ProjectFilePath) + "_ErrorLog.html";
             }
-
-            // Process.Start on a file path opens it with the program associated with its
-            // extension, which for .html is the default browser.
-            if (File.Exists(fileName))
-                Process.Start(fileName);
-            else
-                MessageBox.Show("Error log file doesn't exist");
+            return fileName;
         }
 
         [CommandHandler(Commands.ToolSummaryCommand)]
         public void toolSummary_ItemClick(object sender, EventArgs e)
+        {
+            string fileName = GetSummaryFileName();
+
+            // The summary file is opened with the program associated with its extension. A message
+            // is shown instead when even the fallback is missing.
+            if (File.Exists(fileName))
+                Process.Start(fileName);
+            else
+                MessageBox.Show("Summary file doesn't exist");
+        }
+
+        /// <summary>
+        /// The summary file of the engine mode, else the project's _Summary.html.
+        /// </summary>
+        private string GetSummaryFileName()
         {
             IDataTableContainer data = WorkItem.Services.Get<IDataTableContainer>();
             IProjectFileOperations pFO = WorkItem.Services.Get<IProjectFileOperations>();
@@ -1069,13 +1091,7 @@ namespace LANNOLOR.Amelia.Tools
                 // For example, C:\Work\Net.prj gives C:\Work\Net_Summary.html.
                 fileName = Path.GetDirectoryName(pFO.ProjectFilePath) + "\\" + Path.GetFileNameWithoutExtension(pFO.ProjectFilePath) + "_Summary.html";
             }
-
-            // The summary file is opened with the program associated with its extension. A message
-            // is shown instead when even the fallback is missing.
-            if (File.Exists(fileName))
-                Process.Start(fileName);
-            else
-                MessageBox.Show("Summary file doesn't exist");
+            return fileName;
         }
 
         [CommandHandler(Commands.ToolSimplificationCommand)]

@@ -8,6 +8,8 @@ using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;
 using LANNOLOR.Amelia.Example;
 using Microsoft.Practices.CompositeUI;
+using Mono.Data.Sqlite;
+using NetTopologySuite.IO;
 
 namespace LANNOLOR.Amelia.Tools.Tests
 {
@@ -19,19 +21,12 @@ namespace LANNOLOR.Amelia.Tools.Tests
     {
         private readonly Timer _dialogCloser = new Timer { Interval = 30 };
 
-        public TestShell(Action<TestShell> fillModel = null)
+        public TestShell()
         {
             Folder = Path.Combine(Path.GetTempPath(), "tools-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             DatabaseFile = Path.Combine(Folder, "model.sqlite");
             Messages = new List<string>();
-            if (fillModel != null)
-            {
-                var model = new LANNOLOR.Amelia.DataModule.DataTableContainer(DatabaseFile);
-                Model = model;
-                fillModel(this);
-                model.Close();
-            }
             _dialogCloser.Tick += (s, e) => AnswerDialogs();
             _dialogCloser.Start();
             Shell = new Shell(DatabaseFile);
@@ -45,8 +40,33 @@ namespace LANNOLOR.Amelia.Tools.Tests
         public List<string> Messages { get; private set; }
         public DialogResult Answer = DialogResult.No;
 
-        /// <summary>While the model is filled before the shell opens it: the database.</summary>
-        public LANNOLOR.Amelia.DataModule.DataTableContainer Model { get; private set; }
+        /// <summary>
+        /// Adds a row to the open model: its geometry as WKT (or null) and column name, value pairs.
+        /// </summary>
+        public void Row(string table, string muid, string wkt, params object[] columnValues)
+        {
+            var values = new Dictionary<string, object>();
+            for (int i = 0; i < columnValues.Length; i += 2)
+                values[(string)columnValues[i]] = columnValues[i + 1];
+            Shell.DataTables[table].InsertByCommand(ref muid, null, values);
+            if (wkt == null)
+                return;
+            using (var command = new SqliteCommand("UPDATE " + table + " SET geometry = @g WHERE MUID = @m", Shell.DataTables.Connection))
+            {
+                command.Parameters.AddWithValue("@g", new WKBWriter().Write(new WKTReader().Read(wkt)));
+                command.Parameters.AddWithValue("@m", muid);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public object Value(string table, string muid, string column)
+        {
+            using (var command = new SqliteCommand("SELECT \"" + column + "\" FROM " + table + " WHERE MUID = @m", Shell.DataTables.Connection))
+            {
+                command.Parameters.AddWithValue("@m", muid);
+                return command.ExecuteScalar();
+            }
+        }
 
         public WorkItem ModuleWorkItem
         {
