@@ -383,19 +383,20 @@ namespace LANNOLOR.Amelia.Tools.Services
                 nodes = new List<string>();
                 nodes.Add(pipeTable.GetString(pipeMuid, "_FromNodeID"));
                 nodes.Add(pipeTable.GetString(pipeMuid, "_ToNodeID"));
-                targetFldID = nwTable.GetNearestConditionalMUID(targetNdPoint.X, targetNdPoint.Y, maxDistNode, networkType, nodes, null, 1);
+                targetFldID = _dataTables["mw_Junction"].GetNearestConditionalMUID(targetNdPoint.X, targetNdPoint.Y, maxDistNode, networkType, nodes, null, 1);
 
               }
+              values.Add("ConnectionTypeNo", 1);
+              values.Add("JunctionID", targetFldID);
               break;
             case 2:
               //Updating existing geometry only
               nodes = new List<string>();
-              // Type 2 reads the end nodes of the pipe named by targetFldID, which starts as
-              // targetPipeMuid and after the first item holds the previous result.
-              nodes.Add(nwTable.GetString(targetFldID,"_FromNodeID"));
-              nodes.Add(nwTable.GetString(targetFldID, "_ToNodeID"));
+              // Type 2 reads the end nodes of the target pipe.
+              nodes.Add(nwTable.GetString(targetPipeMuid,"_FromNodeID"));
+              nodes.Add(nwTable.GetString(targetPipeMuid, "_ToNodeID"));
     
-              targetFldID = nwTable.GetNearestConditionalMUID(targetNdPoint.X, targetNdPoint.Y, maxDistNode, networkType, nodes,null, 1);
+              targetFldID = _dataTables["mw_Junction"].GetNearestConditionalMUID(targetNdPoint.X, targetNdPoint.Y, maxDistNode, networkType, nodes,null, 1);
               values.Add("ConnectionTypeNo", 1);
               values.Add("JunctionID", targetFldID);
               break;
@@ -468,19 +469,19 @@ namespace LANNOLOR.Amelia.Tools.Services
 
 
     /// <summary>
-    /// For types 0 and 1 the target is a junction point; for type 2 the midpoint of the first and
-    /// last vertex, e.g. (0,0) and (10,4) give (5,2). Other types return null.
+    /// For types 0 to 2 the target is a junction point; for type 3 the midpoint of the pipe's first
+    /// and last vertex, e.g. (0,0) and (10,4) give (5,2). Other types return null.
     /// </summary>
     Point2D _GetConnectionPoint(int connectionType, String targetFldID)
     {
-      if (connectionType == 0 || connectionType == 1)
+      if (connectionType <= 2)
       {
         IMUGeomData data2 = (IMUGeomData)_dataTables.GetTable("mw_Junction").Get(targetFldID, false, true);
         return GeoAPIHelper.GetPointFromWKB(data2.GeometryWKB);
       }
-      else if (connectionType == 2)
+      else if (connectionType == 3)
       {
-        IMUGeomData data2 = (IMUGeomData)_dataTables.GetTable("mw_Junction").Get(targetFldID, false, true);
+        IMUGeomData data2 = (IMUGeomData)_dataTables.GetTable("mw_Pipe").Get(targetFldID, false, true);
         List<Point2D> pst = GeoAPIHelper.GetLinePointsFromWKB(data2.GeometryWKB);
         Point2D p1 = pst.First();
         Point2D p2 = pst.Last();
