@@ -11,7 +11,7 @@ namespace LANNOLOR.Amelia.Tools.ToolCommon
     /// </summary>
     public class ToolView : UserControl
     {
-        private readonly TableLayoutPanel _layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+        private readonly TableLayoutPanel _layout = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
 
         [ServiceDependency]
         public WorkItem WorkItem { get; set; }
@@ -19,6 +19,7 @@ namespace LANNOLOR.Amelia.Tools.ToolCommon
         protected ToolView(string title)
         {
             Text = title;
+            AutoScroll = true;
             Controls.Add(_layout);
         }
 
