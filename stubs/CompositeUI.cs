@@ -530,11 +530,6 @@ namespace Microsoft.Practices.CompositeUI.EventBroker
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class EventSubscriptionAttribute : Attribute
     {
-        public EventSubscriptionAttribute(string topic)
-            : this(topic, ThreadOption.Publisher)
-        {
-        }
-
         public EventSubscriptionAttribute(string topic, ThreadOption threadOption)
         {
             Topic = topic;

@@ -26,7 +26,6 @@ namespace GeoAPI.Geometries
         bool Within(IGeometry other);
         IGeometry Intersection(IGeometry other);
         IGeometry Union(IGeometry other);
-        IGeometry Difference(IGeometry other);
     }
 
     public interface IPoint : IGeometry
@@ -95,11 +94,6 @@ namespace GeoAPI.Geometries
         public IGeometry Union(IGeometry other)
         {
             return new GeometryAdapter(Geometry.Union(Of(other)));
-        }
-
-        public IGeometry Difference(IGeometry other)
-        {
-            return new GeometryAdapter(Geometry.Difference(Of(other)));
         }
 
         public static Geometry Of(IGeometry geometry)

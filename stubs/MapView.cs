@@ -68,7 +68,6 @@ namespace LANNOLOR.Amelia.MapView.Interface.Services
         public string TableShown
         {
             get { return (string)_tables.SelectedItem; }
-            set { _tables.SelectedItem = value; }
         }
 
         public List<string> HighlightedItems

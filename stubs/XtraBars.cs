@@ -26,11 +26,6 @@ namespace DevExpress.XtraBars
     /// <summary>A key, or a chord of two keys.</summary>
     public class BarShortcut
     {
-        public BarShortcut(Keys key)
-            : this(key, Keys.None)
-        {
-        }
-
         public BarShortcut(Keys key, Keys secondKey)
         {
             Key = key;
