@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;
@@ -102,7 +103,7 @@ namespace LANNOLOR.Amelia.Example
             _ribbon.TabPages.Add(page);
             RootWorkItem.UIExtensionSites.RegisterSite(siteName, page);
             foreach (string groupSite in groupSites)
-                RootWorkItem.UIExtensionSites.RegisterSite(groupSite, page.Add(new RibbonPageGroup(groupSite.Replace("Group", ""))));
+                RootWorkItem.UIExtensionSites.RegisterSite(groupSite, page.Add(new RibbonPageGroup(Regex.Replace(groupSite.Replace("Group", ""), "(\\B[A-Z])", " $1"))));
         }
 
         [STAThread]

@@ -32,7 +32,7 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 Assert.Equal(new[] { "Interpolation", "SQL", "Profile Plot" }, shell.Group("Basic tools").ItemLinks.Select(l => l.Item.Caption));
                 Assert.Equal(new[] { "Cross section generation", "Lateral snapping", "Auto connection" }, shell.Group("Dual drainage").ItemLinks.Select(l => l.Item.Caption));
                 Assert.Equal(8, shell.Group("Catchment").ItemLinks.Count);
-                Assert.Equal(new[] { "Clone database ...", "Submodel manager", "Simplification" }, shell.Group("ManageModel").ItemLinks.Select(l => l.Item.Caption));
+                Assert.Equal(new[] { "Clone database ...", "Submodel manager", "Simplification" }, shell.Group("Manage Model").ItemLinks.Select(l => l.Item.Caption));
                 Assert.True(shell.Group("Catchment").ItemLinks[3].BeginGroup);
                 Assert.True(shell.Group("CS toolbox").ItemLinks.All(l => l.Item.Enabled));
                 Assert.True(shell.Group("Dual drainage").ItemLinks.All(l => !l.Item.Enabled));
