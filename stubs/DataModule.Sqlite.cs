@@ -390,7 +390,7 @@ namespace LANNOLOR.Amelia.DataModule
         public Point2D GetPosition(string muid)
         {
             IGeometry geometry = GetGeometryEx(muid);
-            return geometry == null ? null : new Point2D(((GeometryAdapter)geometry).Geometry.Coordinate.X, ((GeometryAdapter)geometry).Geometry.Coordinate.Y);
+            return geometry == null ? null : new Point2D(GeometryAdapter.Of(geometry).Coordinate.X, GeometryAdapter.Of(geometry).Coordinate.Y);
         }
 
         public IGeometry GetGeometryEx(string muid)
