@@ -110,6 +110,8 @@ namespace LANNOLOR.Amelia.Example
         public static void Main(string[] args)
         {
             Application.EnableVisualStyles();
+            // As the host does, an exception in a handler is shown and the shell keeps running.
+            Application.ThreadException += (sender, e) => MessageBox.Show(e.Exception.Message);
             Application.Run(new Shell(args.Length > 0 ? args[0] : "model.sqlite"));
         }
     }

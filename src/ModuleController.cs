@@ -985,10 +985,10 @@ namespace LANNOLOR.Amelia.Tools
         {
             string fileName = GetErrorLogFileName();
 
-            // Process.Start on a file path opens it with the program associated with its
-            // extension, which for .html is the default browser.
+            // OpenFile opens it with the program associated with its extension, which for .html
+            // is the default browser.
             if (File.Exists(fileName))
-                Process.Start(fileName);
+                ToolCommon.ToolUtil.OpenFile(fileName);
             else
                 MessageBox.Show("Error log file doesn't exist");
         }
@@ -1048,7 +1048,7 @@ namespace LANNOLOR.Amelia.Tools
             // The summary file is opened with the program associated with its extension. A message
             // is shown instead when even the fallback is missing.
             if (File.Exists(fileName))
-                Process.Start(fileName);
+                ToolCommon.ToolUtil.OpenFile(fileName);
             else
                 MessageBox.Show("Summary file doesn't exist");
         }

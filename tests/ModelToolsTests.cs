@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -90,6 +91,31 @@ namespace LANNOLOR.Amelia.Tools.Tests
 
                 commands[Commands.ToolErrorLogCommand].Execute();
                 Assert.Equal(new[] { "Error log file doesn't exist" }, shell.Messages);
+            }
+        }
+
+        [Fact]
+        public void ErrorLogButtonHandsTheFileToTheViewer()
+        {
+            using (var shell = new TestShell())
+            {
+                string path = Environment.GetEnvironmentVariable("PATH");
+                string opened = shell.File("opened.txt");
+                File.WriteAllText(shell.File("xdg-open"), "#!/bin/sh\nprintf %s \"$1\" > \"" + opened + "\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x \"" + shell.File("xdg-open") + "\"").WaitForExit();
+                File.WriteAllText(shell.File("model_ErrorLog.html"), "log");
+                Environment.SetEnvironmentVariable("PATH", shell.Folder + ":" + path);
+                try
+                {
+                    shell.ModuleWorkItem.Commands[Commands.ToolErrorLogCommand].Execute();
+                    for (int i = 0; i < 100 && !File.Exists(opened); i++)
+                        System.Threading.Thread.Sleep(50);
+                    Assert.Equal(shell.File("model_ErrorLog.html"), File.ReadAllText(opened));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
             }
         }
 

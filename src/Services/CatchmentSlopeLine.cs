@@ -141,7 +141,7 @@ namespace LANNOLOR.Amelia.Tools.Services
 						tw.Close();
 						if (File.Exists(filenameLog))
 						{
-							System.Diagnostics.Process.Start(filenameLog);
+							ToolCommon.ToolUtil.OpenFile(filenameLog);
 						}
 					}
 					// This sits inside the warnings branch, so "Nothing was updated" shows only

@@ -165,7 +165,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                     }
                     tw.Close();
                     if (File.Exists(fileName)) 
-                        System.Diagnostics.Process.Start(fileName);
+                        ToolUtil.OpenFile(fileName);
                 }
             }
             return true;

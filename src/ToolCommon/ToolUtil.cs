@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using LANNOLOR.Amelia.SharedComponents;
 
 namespace LANNOLOR.Amelia.Tools.ToolCommon
@@ -16,6 +18,18 @@ namespace LANNOLOR.Amelia.Tools.ToolCommon
             double dx = pointA.X - pointB.X;
             double dy = pointA.Y - pointB.Y;
             return Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        /// <summary>
+        /// Opens a file with the program associated with it: xdg-open on Unix, where Mono starts no
+        /// viewer for a file name, else the shell as Process.Start does.
+        /// </summary>
+        public static void OpenFile(string fileName)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", "\"" + Path.GetFullPath(fileName) + "\"");
+            else
+                Process.Start(fileName);
         }
     }
 }
