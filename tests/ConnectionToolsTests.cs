@@ -137,6 +137,22 @@ namespace LANNOLOR.Amelia.Tools.Tests
         }
 
         [Fact]
+        public void AutoConnectionLinksEachPairOnceInARun()
+        {
+            using (var shell = new TestShell())
+            {
+                shell.Row("msm_Node", "N1", "POINT(0 0)", "TypeNo", 1);
+                shell.Row("msm_Node", "N2", "POINT(5 0)", "TypeNo", 1);
+                shell.Row("msm_Node", "N3", "POINT(0 8)", "TypeNo", 1);
+                shell.Click(Commands.CSToolAutoConnection);
+                TestShell.Press((AutoConnectionForm)shell.ModuleWorkItem.SmartParts.Get("AutoConnection"), "connect");
+
+                var links = shell.Shell.DataTables["msm_Link"];
+                Assert.Equal(new[] { "N1-N2", "N3-N1" }, links.GetMUIDs().Select(l => links.GetString(l, "_FromNodeID") + "-" + links.GetString(l, "_ToNodeID")).OrderBy(p => p));
+            }
+        }
+
+        [Fact]
         public void AutoConnectionWarnsWhenANodeSetIsEmpty()
         {
             using (var shell = new TestShell())

@@ -209,6 +209,25 @@ namespace LANNOLOR.Amelia.Tools.Tests
         }
 
         [Fact]
+        public void SequentialLabelingRenamesNothingWhenALabelIsHeldByAnUnselectedNode()
+        {
+            using (var shell = new TestShell())
+            {
+                foreach (string muid in new[] { "N1", "N2", "N3" })
+                    shell.Row("msm_Node", muid, "POINT(0 0)");
+                shell.Shell.Map.SetSelectionMuids("msm_Node", new List<string> { "N1", "N2" });
+                shell.Click(Commands.CSToolSequentialLabeling);
+                var view = (AutoLabelingForm)shell.ModuleWorkItem.SmartParts.Get("SequentialLabeling");
+                TestShell.Set(view, "prefix", "N");
+                TestShell.Set(view, "startNumber", "2");
+                TestShell.Press(view, "label");
+
+                Assert.Equal(new[] { "A node already exists with the label:N3" }, shell.Messages);
+                Assert.Equal(new[] { "N1", "N2", "N3" }, shell.Shell.DataTables["msm_Node"].GetMUIDs().OrderBy(m => m));
+            }
+        }
+
+        [Fact]
         public void SequentialLabelingFreesLabelsHeldBySelectedNodes()
         {
             using (var shell = new TestShell())

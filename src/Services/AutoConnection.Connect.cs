@@ -46,6 +46,8 @@ namespace LANNOLOR.Amelia.Tools.Services
             List<string> existingMUIDs = linkTable.GetMUIDs();
             bool connectAll = string.Equals(_SearchRadiousType, SearchAllWithinRadius, StringComparison.OrdinalIgnoreCase);
             int iNewIDNumber = 1;
+            // Links made in this run, under both directions, as the snapshot in _LinkExists does not hold them.
+            var madeLinks = new HashSet<string>();
 
             foreach (msm_Node fromNode in fromNodes)
             {
@@ -62,8 +64,10 @@ namespace LANNOLOR.Amelia.Tools.Services
 
                 foreach (var toNode in inRadius)
                 {
-                    if (_LinkExists(fromNode.MUID, toNode.Node.MUID))
+                    if (_LinkExists(fromNode.MUID, toNode.Node.MUID) || madeLinks.Contains(fromNode.MUID + "|" + toNode.Node.MUID))
                         continue;
+                    madeLinks.Add(fromNode.MUID + "|" + toNode.Node.MUID);
+                    madeLinks.Add(toNode.Node.MUID + "|" + fromNode.MUID);
                     string sMUID = _GetNextMUID(ref iNewIDNumber, existingMUIDs);
                     existingMUIDs.Add(sMUID);
                     double dLevel = Convert.ToDouble(fromNode.InvertLevel) + _LevelOffset;

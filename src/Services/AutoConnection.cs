@@ -116,8 +116,8 @@ namespace LANNOLOR.Amelia.Tools.Services
             // The transaction opens before the link caches are read and is closed in the finally
             // block, so any exception from connecting or saving still ends it.
             _dataTables.BeginTransaction();
-            // Both link maps are snapshots taken once per run and are not updated here when new
-            // links are created.
+            // Both link maps are snapshots taken once per run; _ConnectNodes keeps the links it
+            // makes itself.
             _netWorkLinks = _dataTables.DataSource.GetNetworkLinks(null);
             _netWorkLinksFromNodes = _dataTables.DataSource.GetNetworkLinksFromNodes();
             try

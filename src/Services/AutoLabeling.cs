@@ -138,7 +138,12 @@ namespace LANNOLOR.Amelia.Tools.Services
                 _dataTables.BeginTransaction();
 
                 // Check for labeling conflicts
-                string[] conflictingIDs = _CheckForLabelConflicts();
+                bool labelTaken;
+                string[] conflictingIDs = _CheckForLabelConflicts(out labelTaken);
+                // A target label held by an unselected item stops the labelling before anything
+                // is renamed, and the selection stays as it was.
+                if (labelTaken)
+                    return _selectionIDs;
                 // Selected items that already hold one of the target labels are renamed to
                 // temporary GUIDs first, so renaming in order never hits a duplicate MUID.
                 if (conflictingIDs != null)
@@ -177,8 +182,9 @@ namespace LANNOLOR.Amelia.Tools.Services
             return returnVal;
         }
 
-        private string[] _CheckForLabelConflicts()
+        private string[] _CheckForLabelConflicts(out bool labelTaken)
         {
+            labelTaken = false;
             if (_selectionIDs.Count <= 0)
                 return null;
 
@@ -211,8 +217,9 @@ namespace LANNOLOR.Amelia.Tools.Services
                     }
                     else
                     {
-                        // A target label held by an unselected item only shows a message and ends
-                        // the scan; labelling still goes ahead.
+                        // A target label held by an unselected item shows a message and ends
+                        // the scan; the caller then renames nothing.
+                        labelTaken = true;
                         MessageBox.Show(string.Format("A node already exists with the label:{0}", muid));
                         break;
                     }
