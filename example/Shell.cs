@@ -78,7 +78,7 @@ namespace LANNOLOR.Amelia.Example
         /// <summary>What the host does once the model is open.</summary>
         public void OpenModel()
         {
-            ProjectRoot = new ProjectRootNode();
+            ProjectRoot = new ProjectRootNode(ProjectFile.ProjectFilePath);
             RootWorkItem.EventTopics[EventTopicNames.HookModuleToProjectRoot].Fire(this, new HookModuleEventArgs(ProjectRoot));
             RootWorkItem.EventTopics[EventTopicNames.UpdateMenuTools].Fire(this, new EventArgs<CommandStatus>(CommandStatus.Enabled));
             RootWorkItem.EventTopics[EventTopicNames.MapInitialized].Fire(this, new EventArgs<InvokeReason>(InvokeReason.None));

@@ -1,15 +1,19 @@
 // Stand-in for the host shell's infrastructure interface assembly, which cannot be had here: the
 // controlled work item, event arguments, log service, constant names, enums and the project's root
-// node, of which the stand-in saves the module data attached to it into the project file.
+// node, of which the stand-in loads the module data attached to it from the project file and saves
+// it back.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using LANNOLOR.Amelia.DataModule.Interface.Services;
 using LANNOLOR.Amelia.Infrastructure.Interface.Enum;
 using LANNOLOR.Amelia.ProjectNodeData.Interface;
+using LANNOLOR.Amelia.ProjectNodeData.ProfilePlotCommon;
 using Microsoft.Practices.CompositeUI;
 
 namespace LANNOLOR.Amelia.Infrastructure.Interface
@@ -93,16 +97,49 @@ namespace LANNOLOR.Amelia.Infrastructure.Interface
     }
 
     /// <summary>
-    /// The project's root node. Modules attach their data to it; saving writes every attached entry
-    /// as a section of the project file, its public properties as name=value lines.
+    /// The project's root node. Modules attach their data to it, which is loaded from the project
+    /// file when that exists; saving writes every attached entry as a section of the project file,
+    /// its public properties as name=value lines.
     /// </summary>
     public class ProjectRootNode
     {
         private readonly List<Dictionary<string, IProjectData>> _moduleData = new List<Dictionary<string, IProjectData>>();
+        private readonly string _projectFilePath;
+
+        public ProjectRootNode(string projectFilePath)
+        {
+            _projectFilePath = projectFilePath;
+        }
 
         public void AttachModuleRootNode(ProjectFileReaderEnum reader, ModuleRootNodeModelType modelType, Dictionary<string, IProjectData> data)
         {
             _moduleData.Add(data);
+            if (reader == ProjectFileReaderEnum.MainProj && File.Exists(_projectFilePath))
+                Load(data);
+        }
+
+        /// <summary>
+        /// Reads the project file into a module's data: the properties of the entries it holds, and
+        /// each section named after one of them with "_n" appended as a profile plot data entry.
+        /// </summary>
+        private void Load(Dictionary<string, IProjectData> data)
+        {
+            IProjectData entry = null;
+            foreach (string line in File.ReadAllLines(_projectFilePath))
+            {
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    string name = line.Substring(1, line.Length - 2);
+                    if (!data.TryGetValue(name, out entry) && data.Keys.Any(root => Regex.IsMatch(name, "^" + Regex.Escape(root) + "_\\d+$")))
+                        data.Add(name, entry = new ProfilePlotData());
+                }
+                else if (entry != null && line.Contains("="))
+                {
+                    int split = line.IndexOf('=');
+                    PropertyInfo property = entry.GetType().GetProperty(line.Substring(0, split));
+                    property.SetValue(entry, Convert.ChangeType(line.Substring(split + 1), property.PropertyType, CultureInfo.InvariantCulture), null);
+                }
+            }
         }
 
         public void Save(string projectFilePath)

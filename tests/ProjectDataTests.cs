@@ -41,7 +41,7 @@ namespace LANNOLOR.Amelia.Tools.Tests
         }
 
         [Fact]
-        public void ProfilePlotSettingsAreSavedWithTheProjectOnlyOnceTheViewIsOpen()
+        public void ProfilePlotSettingsAreSavedOnceTheViewIsOpenAndLoadedOnTheNextOpen()
         {
             using (var shell = new TestShell())
             {
@@ -56,8 +56,16 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 shell.Shell.SaveProject();
                 shell.Shell.SaveProject();
 
-                Assert.Equal(new[] { "[ProfilePlot]", "SubnodeCount=1", "[ProfilePlot_1]", "Title=Main street", "ShowGrid=False", "ShowGroundLevel=True" },
-                             File.ReadAllLines(project));
+                var saved = new[] { "[ProfilePlot]", "SubnodeCount=1", "[ProfilePlot_1]", "Title=Main street", "ShowGrid=False", "ShowGroundLevel=True" };
+                Assert.Equal(saved, File.ReadAllLines(project));
+
+                shell.Reopen();
+                shell.Shell.SaveProject();
+                Assert.Equal(saved, File.ReadAllLines(project));
+                shell.Click(Commands.ToolProfilePlotCommand);
+                view = (ProfilePlotForm)shell.ModuleWorkItem.SmartParts.Get("ProfilePlot");
+                Assert.Equal("Main street", view.ProfilePlotAppearance.Title);
+                Assert.False(view.ProfilePlotAppearance.ShowGrid);
             }
         }
     }

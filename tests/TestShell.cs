@@ -106,6 +106,15 @@ namespace LANNOLOR.Amelia.Tools.Tests
             return Path.Combine(Folder, name);
         }
 
+        /// <summary>Closes the shell and starts a new one on the same model database.</summary>
+        public void Reopen()
+        {
+            Shell.Close();
+            Shell = new Shell(DatabaseFile);
+            Shell.Show();
+            Application.DoEvents();
+        }
+
         public void Dispose()
         {
             Shell.Close();

@@ -17,6 +17,15 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             : base("Profile Plot")
         {
             ProfilePlotAppearance = new ProfilePlotAppearance();
+            // The settings loaded with the project, when there are some, else the defaults.
+            IProjectData saved;
+            if (ProfilePlotPresenter.ProfilePlotInfoData != null && ProfilePlotPresenter.ProfilePlotInfoData.TryGetValue("ProfilePlot_1", out saved))
+            {
+                var data = (ProfilePlotData)saved;
+                ProfilePlotAppearance.Title = data.Title;
+                ProfilePlotAppearance.ShowGrid = data.ShowGrid;
+                ProfilePlotAppearance.ShowGroundLevel = data.ShowGroundLevel;
+            }
             AddField("appearance", "Appearance", new PropertyGrid { SelectedObject = ProfilePlotAppearance, Height = 200 });
         }
 
