@@ -21,17 +21,18 @@ namespace LANNOLOR.Amelia.Tools.Tests
         {
             using (var shell = new TestShell())
             {
-                foreach (string muid in new[] { "C1", "C2", "C3", "C4" })
+                foreach (string muid in new[] { "C1", "C2", "C3", "C4", "C5" })
                     shell.Row("msm_Catchment", muid, "POLYGON((0 0, 10 0, 10 10, 0 10, 0 0))");
                 shell.Row("msm_CatchCon", "K1", null, "CatchID", "C1", "TypeNo", 1, "NodeID", "N1");
                 shell.Row("msm_CatchCon", "K2", null, "CatchID", "C2", "TypeNo", 2, "LinkID", "L1", "Active", 0);
                 shell.Row("msm_CatchCon", "K3", null, "CatchID", "C3", "TypeNo", 1, "LinkID", "L1");
                 shell.Row("msm_CatchCon", "K4", null, "CatchID", "C4", "TypeNo", 3, "LinkID", "L1");
+                shell.Row("msm_CatchCon", "K5", null, "CatchID", "C5", "TypeNo", 1, "NodeID", "");
 
                 shell.Click(Commands.ToolCatchmentConnectedShowCommand);
                 Assert.Equal(new[] { "msm_Catchment: C1", "msm_Catchment: C4" }, shell.Shell.Map.HighlightedItems);
                 shell.Click(Commands.ToolCatchmentDisconnectedShowCommand);
-                Assert.Equal(new[] { "msm_Catchment: C2", "msm_Catchment: C3" }, shell.Shell.Map.HighlightedItems);
+                Assert.Equal(new[] { "msm_Catchment: C2", "msm_Catchment: C3", "msm_Catchment: C5" }, shell.Shell.Map.HighlightedItems);
             }
         }
 
@@ -44,11 +45,13 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 shell.Row("msm_LoadPoint", "P2", "POINT(2 2)", "LoadConnectionTypeNo", 2, "NodeID", "N1");
                 shell.Row("msm_LoadPoint", "P3", "POINT(3 3)", "LoadConnectionTypeNo", 2, "LinkID", "L1");
                 shell.Row("msm_LoadPoint", "P4", "POINT(4 4)", "LoadConnectionTypeNo", 1, "NodeID", "N1", "Active", 0);
+                shell.Row("msm_LoadPoint", "P5", "POINT(5 5)", "LoadConnectionTypeNo", 1, "NodeID", "");
+                shell.Row("msm_LoadPoint", "P6", "POINT(6 6)", "LoadConnectionTypeNo", 2, "LinkID", "");
 
                 shell.Click(Commands.ToolLoadShowConnectedCommand);
                 Assert.Equal(new[] { "msm_LoadPoint: P1", "msm_LoadPoint: P3" }, shell.Shell.Map.HighlightedItems);
                 shell.Click(Commands.ToolLoadShowDisconnectedCommand);
-                Assert.Equal(new[] { "msm_LoadPoint: P2", "msm_LoadPoint: P4" }, shell.Shell.Map.HighlightedItems);
+                Assert.Equal(new[] { "msm_LoadPoint: P2", "msm_LoadPoint: P4", "msm_LoadPoint: P5", "msm_LoadPoint: P6" }, shell.Shell.Map.HighlightedItems);
             }
         }
 

@@ -36,7 +36,7 @@ namespace LANNOLOR.Amelia.Tools.Services
 
             // Type 1 loads count through their node and type 2 loads through their link. Other
             // types never count as connected.
-            string sql = string.Format("Select muid from {0} where ((loadconnectiontypeno=1 and (nodeid is not null or nodeid <>'')) or (loadconnectiontypeno=2 and (linkid is not null or linkid <>'')) ) and active = 1", "msm_LoadPoint");
+            string sql = string.Format("Select muid from {0} where ((loadconnectiontypeno=1 and (nodeid is not null and nodeid <>'')) or (loadconnectiontypeno=2 and (linkid is not null and linkid <>'')) ) and active = 1", "msm_LoadPoint");
 
             dataTables.DataSource.ExecuteSqlReader(sql, null);
             while (dataTables.DataSource.Read())
@@ -73,7 +73,7 @@ namespace LANNOLOR.Amelia.Tools.Services
             }
 
             // Type 1 connects through the node, and any higher type connects through the link.
-            string sql = string.Format("Select catchID from {0} where ((typeno=1 and (nodeid is not null or nodeid <>'')) or (typeno>1 and (linkid is not null or linkid <>'')) ) and active = 1", "msm_CatchCon");
+            string sql = string.Format("Select catchID from {0} where ((typeno=1 and (nodeid is not null and nodeid <>'')) or (typeno>1 and (linkid is not null and linkid <>'')) ) and active = 1", "msm_CatchCon");
 
             dataTables.DataSource.ExecuteSqlReader(sql, null);
             while (dataTables.DataSource.Read())
