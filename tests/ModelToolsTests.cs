@@ -201,11 +201,15 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 TestShell.Set(view, "startNumber", "7");
                 Assert.Equal("N007", TestShell.Find<System.Windows.Forms.Label>(view, "example").Text);
 
+                // A layer other than nodes or links labels nothing and leaves every selection as it is.
+                var autoLabeling = shell.Shell.RootWorkItem.Services.Get<Interface.Services.IAutoLabeling>();
+                Assert.Equal(0, autoLabeling.ProcessLabeling(shell.ModuleWorkItem, false, 2, "N007", "N", "", 7, 3));
                 TestShell.Press(view, "label");
                 Assert.Equal(new[] { "No corresponding elements were selected in the current network. Select the nodes or links according to the specified Map Layer to label and try again." }, shell.Messages);
 
                 shell.Shell.Map.SetSelectionMuids("msm_Node", new List<string> { "C", "A", "B" });
                 TestShell.Press(view, "label");
+                autoLabeling.ProcessLabeling(shell.ModuleWorkItem, false, 2, "N007", "N", "", 7, 3);
                 Assert.Equal(new[] { "N007", "N008", "N009", "X" }, shell.Shell.DataTables["msm_Node"].GetMUIDs().OrderBy(m => m));
                 Assert.Equal(new[] { "N007", "N008", "N009" }, shell.Shell.Map.GetSelectedMuids("msm_Node"));
             }

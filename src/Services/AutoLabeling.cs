@@ -79,9 +79,9 @@ namespace LANNOLOR.Amelia.Tools.Services
                     case 1:
                         _nodeLinkTable = _dataTables["msm_Link"];
                         break;
-                    // This early return goes through the finally block, which uses
-                    // _mapLayerService and _nodeLinkTable as set by this or an earlier call.
-                    default: return 0;
+                    // This early return goes through the finally block, which then leaves the
+                    // selection of every table alone.
+                    default: _nodeLinkTable = null; return 0;
                 }
 
                 _prefix = labelPrefix;
@@ -118,7 +118,8 @@ namespace LANNOLOR.Amelia.Tools.Services
                     new StatusInfoEventArgs("finished", false, TraceEventType.Information));
                 // The map selection is replaced by the new labels, or by whatever was labelled
                 // before an exception.
-                _mapLayerService.SetSelectionMuids(_nodeLinkTable.TableName, newMUIDs);
+                if (_nodeLinkTable != null)
+                    _mapLayerService.SetSelectionMuids(_nodeLinkTable.TableName, newMUIDs);
             }
 
             return 0;
@@ -205,9 +206,9 @@ namespace LANNOLOR.Amelia.Tools.Services
             
             foreach (string muid in MUIDs)
             {
-                // A DBNull MUID stops the check and reports no conflicts at all.
+                // An empty MUID holds no label and is skipped.
                 if (muid == System.DBNull.Value.ToString())
-                    return null;
+                    continue;
 
                 if (NewLabelIDs.Contains(muid))
                 {
