@@ -72,14 +72,15 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 var layers = LandUse(shell);
                 layers["Catchment"] = 50;
                 shell.Shell.RootWorkItem.Services.Get<ICatchmentProcessing>().Imperviousnes(shell.ModuleWorkItem, layers,
-                    new Dictionary<string, List<double>> { { "BOD", new List<double> { 1, 0, 0.5 } } });
+                    new Dictionary<string, List<double>> { { "BOD", new List<double> { 1, 0, 0.5 } }, { "TSS ", new List<double> { 0, 0, 1 } } });
 
                 var dataTables = shell.Shell.DataTables;
                 var rows = dataTables["msm_SWQPollutant"].GetMUIDs();
-                Assert.Equal(2, rows.Count);
-                var c1 = rows.Single(r => dataTables["msm_SWQPollutant"].GetString(r, "CatchmentID") == "C1");
-                Assert.Equal("BOD", dataTables["msm_SWQPollutant"].GetString(c1, "ComponentID"));
-                Assert.Equal(0.6, dataTables["msm_SWQPollutant"].GetDouble(c1, "FRCConc", true).Value, 6);
+                Assert.Equal(4, rows.Count);
+                System.Func<string, string> c1 = component => rows.Single(r => dataTables["msm_SWQPollutant"].GetString(r, "CatchmentID") == "C1"
+                                                                        && dataTables["msm_SWQPollutant"].GetString(r, "ComponentID") == component);
+                Assert.Equal(0.6, dataTables["msm_SWQPollutant"].GetDouble(c1("BOD"), "FRCConc", true).Value, 6);
+                Assert.Equal(0.4, dataTables["msm_SWQPollutant"].GetDouble(c1("TSS "), "FRCConc", true).Value, 6);
             }
         }
 

@@ -195,7 +195,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                                         "ComponentID",
                                         component.ToString(CultureInfo.CurrentCulture));
 
-                            swqTable.SetValueByCommand(catchmentComponentMuid, "FRCConc", ComponentList[component].ToString());
+                            swqTable.SetValueByCommand(catchmentComponentMuid, "FRCConc", ComponentList[component.Trim()].ToString());
                         }
                     }
                     else
