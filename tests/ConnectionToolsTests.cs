@@ -222,6 +222,11 @@ namespace LANNOLOR.Amelia.Tools.Tests
 
                 Connect(view, "Load points", 0, maxDistance: "1");
                 Assert.Equal(new[] { "1", "", "" }, new[] { "LoadConnectionTypeNo", "LinkID", "NodeID" }.Select(c => loads.GetString("LP", c)));
+
+                // Selected nodes do not restrict the pipes searched.
+                shell.Shell.Map.SetSelectionMuids("msm_Node", new List<string> { "N1" });
+                Connect(view, "Load points", 2);
+                Assert.Equal("N3", loads.GetString("LP", "NodeID"));
             }
         }
 

@@ -124,9 +124,9 @@ namespace LANNOLOR.Amelia.Tools.Services
               // InvariantCulture keeps a decimal point in the SQL; a comma-decimal culture would
               // otherwise write 0,3 and break the filter.
               if (maxDiaPipe > 0) { sql = "Diameter<=" + maxDiaPipe.ToString(CultureInfo.InvariantCulture); }
-              // Types 2 and 3 first find the nearest pipe within the diameter limit, then connect
-              // to whichever of its two end nodes is nearer.
-              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, cons, sql, 1);
+              // Types 2 and 3 first find the nearest pipe within the diameter limit, among the
+              // selected pipes if any, then connect to whichever of its two end nodes is nearer.
+              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, _getFeatureList(workItem, pipeTable, true), sql, 1);
               if (pipeMuid == null) { lnkID = null; }
               else
               {
@@ -252,7 +252,7 @@ namespace LANNOLOR.Amelia.Tools.Services
               String sql = null;
               IMUTable pipeTable = _dataTables["msm_Link"];
               if (maxDiaPipe > 0) { sql = "Diameter<=" + maxDiaPipe.ToString(CultureInfo.InvariantCulture); }
-              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, cons, sql, 1);
+              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, _getFeatureList(workItem, pipeTable, true), sql, 1);
               if (pipeMuid == null) { lnkID = null; }
               else
               {
