@@ -15,10 +15,10 @@ namespace LANNOLOR.Amelia.Tools.Tests
 {
     public class GeometryToolsTests
     {
-        /// <summary>A 10 x 10 grid of 1 m cells from (0, 0); each cell's level from its column and row (from the bottom).</summary>
-        internal static string WriteDem(TestShell shell, Func<int, int, double> level)
+        /// <summary>A 10 x 10 grid of cells (1 m unless told) from (0, 0); each cell's level from its column and row (from the bottom).</summary>
+        internal static string WriteDem(TestShell shell, Func<int, int, double> level, double cellSize = 1)
         {
-            var text = new StringBuilder("ncols 10\nnrows 10\nxllcorner 0\nyllcorner 0\ncellsize 1\nNODATA_value -9999\n");
+            var text = new StringBuilder("ncols 10\nnrows 10\nxllcorner 0\nyllcorner 0\ncellsize " + cellSize.ToString(CultureInfo.InvariantCulture) + "\nNODATA_value -9999\n");
             for (int row = 9; row >= 0; row--)
                 text.AppendLine(string.Join(" ", Enumerable.Range(0, 10).Select(c => level(c, row).ToString(CultureInfo.InvariantCulture))));
             string file = shell.File("dem.asc");
@@ -142,6 +142,8 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 shell.Row("msm_Node", "N1", "POINT(3 5)");
                 shell.Row("msm_Node", "N2", "POINT(3 9)");
                 shell.Row("msm_Link", "L1", "LINESTRING(3 5, 3 7, 3 9)", "_FromNodeID", "N1", "_ToNodeID", "N2");
+                shell.Row("msm_Node", "N3", "POINT(2.1 2.5)");
+                shell.Row("msm_Link", "L2", "LINESTRING(2.1 2.5, 2.1 4.5)", "_FromNodeID", "N3", "_ToNodeID", "N2");
                 var view = OpenLateralSnapping(shell);
                 shell.Shell.Map.SetSelectionMuids("msm_Node", new List<string> { "N1" });
                 TestShell.Press(view, "snap");
@@ -153,6 +155,14 @@ namespace LANNOLOR.Amelia.Tools.Tests
                 Assert.Equal(0.0, shell.Value("msm_Node", "N1", "InvertLevel"));
                 // The section runs from x = -1 to 7; the highest level on the grid is 5 at x < 1.
                 Assert.Equal(5.0, shell.Value("msm_Node", "N1", "GroundLevel"));
+
+                // On 0.5 m cells every cell is sampled: the lowest is column 2, x 1.0 to 1.5.
+                TestShell.Set(view, "dem", WriteDem(shell, (c, r) => Math.Abs(c - 2), 0.5));
+                TestShell.Set(view, "snapDistance", "2");
+                shell.Shell.Map.SetSelectionMuids("msm_Node", new List<string> { "N3" });
+                TestShell.Press(view, "snap");
+                Assert.InRange(((IMUGeomTable)shell.Shell.DataTables["msm_Node"]).GetPosition("N3").X, 1, 1.5);
+                Assert.Equal(0.0, shell.Value("msm_Node", "N3", "InvertLevel"));
             }
         }
 

@@ -181,14 +181,14 @@ namespace LANNOLOR.Amelia.Tools.Services
         }
 
         /// <summary>
-        /// Truncates toward zero, which gives one-unit cells rather than raster cells. For example,
-        /// -0.5 and 0.5 both map to 0.
+        /// The raster cell of the point, counted in cell sizes from the origin. For example, with
+        /// 0.5 m cells, 0.7 maps to 1 and -0.2 to -1.
         /// </summary>
         private Point _MapToGridCoor(PointZM pPointMapCoor)
         {
             Point pointTemp = new Point();
-            pointTemp.X = (int)(pPointMapCoor.X);
-            pointTemp.Y = (int)(pPointMapCoor.Y);
+            pointTemp.X = (int)Math.Floor(pPointMapCoor.X / _mapViewLayerService.GetDx);
+            pointTemp.Y = (int)Math.Floor(pPointMapCoor.Y / _mapViewLayerService.GetDx);
             return pointTemp;
         }
 
