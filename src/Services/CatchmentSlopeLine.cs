@@ -144,13 +144,11 @@ namespace LANNOLOR.Amelia.Tools.Services
 							ToolCommon.ToolUtil.OpenFile(filenameLog);
 						}
 					}
-					// This sits inside the warnings branch, so "Nothing was updated" shows only
-					// when there were warnings too.
-					if (count <= 0 && _overwrite)
-					{
-						MessageBox.Show("Nothing  was updated",
-										Application.ProductName);
-					}
+				}
+				if (count <= 0 && _overwrite)
+				{
+					MessageBox.Show("Nothing  was updated",
+									Application.ProductName);
 				}
 			}
 			finally
