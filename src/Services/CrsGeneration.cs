@@ -293,7 +293,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                     double dnSecondRPOX = 0;
 
                
-                    double dnLowestPointZ = 9999;
+                    double dnLowestPointZ = double.MaxValue;
                     int iLowestPointIndex = -1;
                     for (int i = 0; i < iNumPoints; i++)
                     {
