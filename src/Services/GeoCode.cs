@@ -72,6 +72,7 @@ namespace LANNOLOR.Amelia.Tools.Services
       List<String> muids = table.GetMUIDs();
 
       List<String> cons = _getFeatureList(workItem, nwTable, true);
+      List<String> pipeCons = _getFeatureList(workItem, _dataTables["msm_Link"], true);
       IMSMCatchmentTable catTable = (IMSMCatchmentTable)_dataTables["msm_Catchment"];
       List<String> cats = _getFeatureList(workItem, catTable, false);
 
@@ -126,7 +127,7 @@ namespace LANNOLOR.Amelia.Tools.Services
               if (maxDiaPipe > 0) { sql = "Diameter<=" + maxDiaPipe.ToString(CultureInfo.InvariantCulture); }
               // Types 2 and 3 first find the nearest pipe within the diameter limit, among the
               // selected pipes if any, then connect to whichever of its two end nodes is nearer.
-              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, _getFeatureList(workItem, pipeTable, true), sql, 1);
+              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, pipeCons, sql, 1);
               if (pipeMuid == null) { lnkID = null; }
               else
               {
@@ -226,6 +227,7 @@ namespace LANNOLOR.Amelia.Tools.Services
       string lnkID = null;
       if (connectionType <= 3) { nwTable = _dataTables["msm_Node"]; } else { nwTable = _dataTables["msm_Link"]; }
       List<String> cons = _getFeatureList(workItem, nwTable, true);
+      List<String> pipeCons = _getFeatureList(workItem, _dataTables["msm_Link"], true);
 
       if (maxDistNode < 0) maxDistNode = 1e30;
 
@@ -252,7 +254,7 @@ namespace LANNOLOR.Amelia.Tools.Services
               String sql = null;
               IMUTable pipeTable = _dataTables["msm_Link"];
               if (maxDiaPipe > 0) { sql = "Diameter<=" + maxDiaPipe.ToString(CultureInfo.InvariantCulture); }
-              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, _getFeatureList(workItem, pipeTable, true), sql, 1);
+              String pipeMuid = pipeTable.GetNearestConditionalMUID(position.X, position.Y, maxDistNode, netWorkType, pipeCons, sql, 1);
               if (pipeMuid == null) { lnkID = null; }
               else
               {
