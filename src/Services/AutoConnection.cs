@@ -201,7 +201,7 @@ namespace LANNOLOR.Amelia.Tools.Services
             return result;
         }
 
-        private List<msm_Node> _ExtractNodes1(List<msm_Node> lstNodes, string sInclude, string sExclude)
+        private List<msm_Node> _ExtractNodesByPrefix(List<msm_Node> lstNodes, string sInclude, string sExclude)
         {
             List<msm_Node> result = new List<msm_Node>();
             // Matching is a case-insensitive prefix test on the MUID; with no include string the
@@ -248,26 +248,26 @@ namespace LANNOLOR.Amelia.Tools.Services
                 msm_Node aNode = _dataTables["msm_Node"].Get(muid, false, true) as msm_Node;
                 // One node with a null type aborts the whole scan and returns null, so callers
                 // must handle null as well as an empty list.
-                object o = aNode.TypeNo;
+                object typeNo = aNode.TypeNo;
                 // Check for NULL:
-                if (Convert.IsDBNull(o))
+                if (Convert.IsDBNull(typeNo))
                     return null;
 
-                short iTypeNo = Convert.ToInt16(o);
+                short iTypeNo = Convert.ToInt16(typeNo);
                 if (TypeFilter.Contains(iTypeNo))
                 {
                     msm_Node tmpnode = new msm_Node();
                     tmpnode.MUID = muid;
                     tmpnode.GeometryWKB = aNode.GeometryWKB;
-                    object oo = aNode.NetTypeNo;
+                    object netTypeNo = aNode.NetTypeNo;
                     // Check for NULL:
-                    if (!Convert.IsDBNull(o))
-                        tmpnode.NetTypeNo = Convert.ToInt16(oo);
+                    if (!Convert.IsDBNull(netTypeNo))
+                        tmpnode.NetTypeNo = Convert.ToInt16(netTypeNo);
 
-                    object ooo = aNode.InvertLevel;
+                    object invertLevel = aNode.InvertLevel;
                     // A missing invert level becomes NaN rather than 0, so any arithmetic with it
                     // propagates NaN.
-                    tmpnode.InvertLevel = Convert.IsDBNull(ooo) ? double.NaN : Convert.ToDouble(ooo);
+                    tmpnode.InvertLevel = Convert.IsDBNull(invertLevel) ? double.NaN : Convert.ToDouble(invertLevel);
 
                     retVal.Add(tmpnode);
                 }
