@@ -102,14 +102,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                     // selection to the empty list.
                     return -1;
                 }
-                try
-                {
-                    newMUIDs = _LabelNodesOrLinks();
-                }
-                catch
-                {
-                    throw;
-                }
+                newMUIDs = _LabelNodesOrLinks();
             }
             finally
             {
@@ -171,10 +164,6 @@ namespace LANNOLOR.Amelia.Tools.Services
                         }
                     }
                 }
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
