@@ -192,11 +192,11 @@ namespace LANNOLOR.Amelia.Tools.Services
 				if (interLine == null) continue;
 
 				// calculate discretization of discretized line
-				int asheto = 2;
+				int samplesPerCell = 2;
 				double dx = _mapLayerService.GetDx;
 				// Two samples per raster cell along the line. For example, a 50 m line on a 5 m
 				// grid gives 20 segments, which is 21 points.
-				int NoSegments = Convert.ToInt32(asheto * PointZM.ZM22D(interLine).Length / dx);
+				int NoSegments = Convert.ToInt32(samplesPerCell * PointZM.ZM22D(interLine).Length / dx);
 				// A line shorter than half a cell would round to zero segments, and zero would
 				// make GetMDiscretizedLine divide by zero.
 				if (NoSegments < 1) NoSegments = 1;
@@ -254,13 +254,13 @@ namespace LANNOLOR.Amelia.Tools.Services
 				}
 
 				// Undoes the trapezoid so the far-end elevation is measured against the line's
-				// mean level. SumM/L is the mean Z, so microleve = 2*mean - end Z. Example: mean
+				// mean level. SumM/L is the mean Z, so microLevel = 2*mean - end Z. Example: mean
 				// 10.5 m, end point 12 m gives 9 m, and a 100 m line gives (9 - 12)/100*1000 = -30
 				// per mille.
-				double microleve = 2 * SumM / Length(slopeLine) - (pA).Z;
+				double microLevel = 2 * SumM / Length(slopeLine) - pA.Z;
 				// A negative result means the line was digitized against the chosen direction,
 				// which is why it is reported as a warning.
-				double slope = (microleve - (pA).Z) / Length(slopeLine) * 1000.0;
+				double slope = (microLevel - pA.Z) / Length(slopeLine) * 1000.0;
 				SumM_L += slope;
 				SumLength += Length(slopeLine); // Sum (Length)
 				if (slope < 0)
@@ -287,7 +287,7 @@ namespace LANNOLOR.Amelia.Tools.Services
 			// is returned, or null when nullforAll is set.
 			if (mapView != null)
 			{
-				sFeatures = mapView.GetSelectedMuids((sourceIMSMTable.TableName));
+				sFeatures = mapView.GetSelectedMuids(sourceIMSMTable.TableName);
 				if (sFeatures.Count > 0)
 				{
 					return sFeatures;
@@ -312,7 +312,7 @@ namespace LANNOLOR.Amelia.Tools.Services
 			IMapViewAccessor mapView = workItem.Services.Get<IMapViewAccessor>();
 			if (mapView != null)
 			{
-				sFeatures = mapView.GetSelectedMuids((layer));
+				sFeatures = mapView.GetSelectedMuids(layer);
 				if (sFeatures.Count > 0)
 				{
 					return sFeatures;
@@ -357,7 +357,6 @@ namespace LANNOLOR.Amelia.Tools.Services
 
 			for (int i = 0; i < (NoSegments + 1); i++)
 			{
-				pZM = new PointZM();
 				// This is the fraction of the line from 0 to 1, giving NoSegments + 1 evenly
 				// spaced points with both ends included.
 				d = (double)i / NoSegments;
