@@ -148,10 +148,10 @@ namespace LANNOLOR.Amelia.Tools.Services
                 DialogResult result = System.Windows.Forms.MessageBox.Show(mStr, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                 {
-                    var s = _workItem.Services.Get<IProjectFileOperations>(true);
+                    var operations = _workItem.Services.Get<IProjectFileOperations>(true);
                     // The warnings file goes next to the project file, or into a relative path
                     // when that folder does not exist.
-                    string dir = Path.GetDirectoryName(s.ProjectFilePath) + "\\";
+                    string dir = Path.GetDirectoryName(operations.ProjectFilePath) + "\\";
                     if (!Directory.Exists(dir))
                     {
                         dir = "";
@@ -159,9 +159,9 @@ namespace LANNOLOR.Amelia.Tools.Services
                     string fName = PathOp.MakeTempFileName(dir, @"Cross Section Generations", @".txt");
                     string fileName = Path.Combine(dir, fName);
                     TextWriter tw = new StreamWriter(fileName);
-                    foreach (string s2 in _warnings)
+                    foreach (string warn in _warnings)
                     {
-                        tw.WriteLine(s2);
+                        tw.WriteLine(warn);
                     }
                     tw.Close();
                     if (File.Exists(fileName)) 
@@ -179,7 +179,7 @@ namespace LANNOLOR.Amelia.Tools.Services
         /// </summary>
         void _WriteToDatabaseForMouseMode(Dictionary<string, List<PointZM>> pCrossSections)
         {
-            PointZM mPoint = new PointZM();
+            PointZM mPoint;
             
             try
             {
@@ -288,7 +288,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                     List<PointZM> mPointList = pCrossSections[sLinkID];
 
                     int iNumPoints = mPointList.Count;
-                    double dnStintChain = 0;
+                    double dnSlotChainage = 0;
                     double dnFirstLPOX = 0;
                     double dnSecondRPOX = 0;
 
@@ -311,9 +311,9 @@ namespace LANNOLOR.Amelia.Tools.Services
                     // The slot is centred on its M, spanning half the slot depth to each side,
                     // e.g. low at M=40 with DepthSlot 2 gives edges at 39 and 41.
                     point = mPointList[iLowestPointIndex];
-                    dnStintChain = point.M;
-                    dnFirstLPOX = dnStintChain - _depthSlot / 2;
-                    dnSecondRPOX = dnStintChain + _depthSlot / 2;
+                    dnSlotChainage = point.M;
+                    dnFirstLPOX = dnSlotChainage - _depthSlot / 2;
+                    dnSecondRPOX = dnSlotChainage + _depthSlot / 2;
 
                     int iCurrentLIndex = -1;
                     int iCurrentRIndex = -1;
@@ -345,17 +345,12 @@ namespace LANNOLOR.Amelia.Tools.Services
                         double zNew = getZ(dnFirstLPOX, xB4, zB4, xAfter, zAfter);
                         pTemp.M = dnFirstLPOX;
                         pTemp.Z = zNew;
-                        bool pRemoved = false;
                         // Insertion pushes the low point one place right, so its index is bumped
                         // before the points between the new edge point and the low point are
                         // removed.
                         mPointList.Insert(iCurrentLIndex, pTemp);
                         iLowestPointIndex += 1;
                         if (iLowestPointIndex - iCurrentLIndex > 1)
-                        {
-                            pRemoved = true;
-                        }
-                        if (pRemoved)
                         {
                             int indexDiff = iLowestPointIndex - iCurrentLIndex - 1;
                             mPointList.RemoveRange(iCurrentLIndex + 1, indexDiff);
@@ -393,12 +388,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                         // new edge point.
                         mPointList.Insert(iCurrentRIndex, pTemp);
 
-                        bool pRemoved = false;
                         if (iCurrentRIndex - iLowestPointIndex > 1)
-                        {
-                            pRemoved = true;
-                        }
-                        if (pRemoved)
                         {
                             int indexDiff = iCurrentRIndex - iLowestPointIndex - 1;
                             mPointList.RemoveRange(iLowestPointIndex + 1, indexDiff);
@@ -410,10 +400,8 @@ namespace LANNOLOR.Amelia.Tools.Services
                     // it is wide. This runs after both edges are placed so the interpolated edge
                     // heights come from the unlowered ground.
                     point = mPointList[iLowestPointIndex];
-                    PointZM pNewPoint = new PointZM();
-                    pNewPoint = point;
-                    pNewPoint.Z -= _depthSlot;
-                    mPointList[iLowestPointIndex] = pNewPoint;
+                    point.Z -= _depthSlot;
+                    mPointList[iLowestPointIndex] = point;
                     _workItem.EventTopics["StatusUpdate"].Fire(this, new StatusInfoEventArgs("", false, TraceEventType.Information, -1, 100));
 
                 }
