@@ -60,7 +60,6 @@ namespace LANNOLOR.Amelia.Tools.Services
       IAmlUndoRedoManager undoMgr = _dataTables.UndoRedoManager;
 
       IMUTable table = _dataTables["msm_LoadPoint"];
-      IMUTable lpTable = table;
       String lnkID = null;
 
 
@@ -92,7 +91,7 @@ namespace LANNOLOR.Amelia.Tools.Services
         {
           workItem.EventTopics["StatusUpdate"].Fire(this, new StatusInfoEventArgs("", false, TraceEventType.Information, -1, 100), null, PublicationScope.Global);
 
-          Point2D position = ((IMUGeomTable)lpTable).GetPosition(muid);
+          Point2D position = ((IMUGeomTable)table).GetPosition(muid);
           if (position != null)
           {
             if (connectionType == 0)
@@ -217,7 +216,6 @@ namespace LANNOLOR.Amelia.Tools.Services
       IAmlUndoRedoManager undoMgr = _dataTables.UndoRedoManager;
 
       IMUTable table = _dataTables["m_Station"];
-      IMUTable table2 = _dataTables["m_Station"];
 
       // Unlike load points, stations honour the map selection and fall back to all stations when
       // none are selected.
@@ -289,19 +287,19 @@ namespace LANNOLOR.Amelia.Tools.Services
             {
               List<string> connExist = _dataTables["m_StationCon"].GetDistinctStringsFilteredOrder("MUID", "StationId", muid, true);
               _dataTables["m_StationCon"].MultiDeleteByCommand(connExist);
-              table2.SetValueByCommand(muid, "LocationID", "");   //Not connected
+              table.SetValueByCommand(muid, "LocationID", "");   //Not connected
             }
             else
             {
               if (connectionType <= 3)
               {
-                table2.SetValueByCommand(muid, "LocationType", "1");  //Node
+                table.SetValueByCommand(muid, "LocationType", "1");  //Node
               }else if (connectionType == 4)
               {
-                table2.SetValueByCommand(muid, "LocationType", "2");  //Link
+                table.SetValueByCommand(muid, "LocationType", "2");  //Link
               }
               
-              table2.SetValueByCommand(muid, "LocationID", lnkID);
+              table.SetValueByCommand(muid, "LocationID", lnkID);
             }
           }
         }
@@ -444,7 +442,7 @@ namespace LANNOLOR.Amelia.Tools.Services
           // _GetConnectionPoint.
           points.Add(_GetConnectionPoint(connectionType, targetFldID));
           IMUData data2 = (_dataTables["mw_DemAllocConn"] as IConnectLineTable).CreateRowData(points, muid, targetFldID);
-          ((IMUTable)(_dataTables["mw_DemAllocConn"] as IConnectLineTable)).Insert(data2);
+          _dataTables["mw_DemAllocConn"].Insert(data2);
 
             demTable.DataTables.DataSource.SetValuesOfActive("mw_DemAlloc", muid, values);
 
@@ -478,13 +476,13 @@ namespace LANNOLOR.Amelia.Tools.Services
     {
       if (connectionType <= 2)
       {
-        IMUGeomData data2 = (IMUGeomData)_dataTables.GetTable("mw_Junction").Get(targetFldID, false, true);
-        return GeoAPIHelper.GetPointFromWKB(data2.GeometryWKB);
+        IMUGeomData data = (IMUGeomData)_dataTables.GetTable("mw_Junction").Get(targetFldID, false, true);
+        return GeoAPIHelper.GetPointFromWKB(data.GeometryWKB);
       }
       else if (connectionType == 3)
       {
-        IMUGeomData data2 = (IMUGeomData)_dataTables.GetTable("mw_Pipe").Get(targetFldID, false, true);
-        List<Point2D> pst = GeoAPIHelper.GetLinePointsFromWKB(data2.GeometryWKB);
+        IMUGeomData data = (IMUGeomData)_dataTables.GetTable("mw_Pipe").Get(targetFldID, false, true);
+        List<Point2D> pst = GeoAPIHelper.GetLinePointsFromWKB(data.GeometryWKB);
         Point2D p1 = pst.First();
         Point2D p2 = pst.Last();
         return new Point2D((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2);
@@ -540,7 +538,7 @@ namespace LANNOLOR.Amelia.Tools.Services
       // A null candidate list returns null, while a list with no nearer match returns an empty
       // string.
       if (muids == null) { return null; }
-      Point2D p0 = ((IMUGeomTable)((IMSMCatchmentTable)sourceTable)).GetPosition(muid0);
+      Point2D p0 = ((IMUGeomTable)sourceTable).GetPosition(muid0);
       foreach (String item in muids)
       {
         List<Point2D> pst = null;
