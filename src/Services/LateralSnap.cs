@@ -79,10 +79,8 @@ namespace LANNOLOR.Amelia.Tools.Services
         /// </summary>
         private Point2D _GetAdjacentVertex(List<Point2D> pEdgeLine, bool bAtEnd)
         {
-            Point2D vertex = new Point2D();
-            int index = bAtEnd == true ? pEdgeLine.Count - 2 : 1;
-            vertex = pEdgeLine[index];
-            return vertex;
+            int index = bAtEnd ? pEdgeLine.Count - 2 : 1;
+            return pEdgeLine[index];
         }
 
         /// <summary>
@@ -142,8 +140,8 @@ namespace LANNOLOR.Amelia.Tools.Services
             // firstly trim negative indexes
             for (int i = halfNum - 1; i >= 0; i--)
             {
-                PointZM pointBed = pSegmentedLine[i];
-                Point grid = _MapToGridCoor(pointBed);
+                PointZM point = pSegmentedLine[i];
+                Point grid = _MapToGridCoor(point);
                 if (gridPoints.Contains(grid))
                 {
                     removeIndexes.Add(i);
@@ -157,8 +155,8 @@ namespace LANNOLOR.Amelia.Tools.Services
             // then trim positive indexes
             for (int i = halfNum; i < totalNum; i++)
             {
-                PointZM pointRoof = pSegmentedLine[i];
-                Point grid = _MapToGridCoor(pointRoof);
+                PointZM point = pSegmentedLine[i];
+                Point grid = _MapToGridCoor(point);
                 if (gridPoints.Contains(grid))
                 {
                     removeIndexes.Add(i);
