@@ -26,7 +26,7 @@ namespace LANNOLOR.Amelia.Tools.Services
             // one the query returns.
             if (!connected)
             {
-                IMUTable loadTable = (IMUTable)dataTables.GetCSTable("msm_LoadPoint");
+                IMUTable loadTable = dataTables.GetCSTable("msm_LoadPoint");
                 loadsMuids = loadTable.GetMUIDs();
             }
             else
@@ -64,7 +64,7 @@ namespace LANNOLOR.Amelia.Tools.Services
             List<string> catchmentsMuids = null;
             if (!connected)
             {
-                IMUTable catchTable = (IMUTable)dataTables.GetCSTable("msm_Catchment");
+                IMUTable catchTable = dataTables.GetCSTable("msm_Catchment");
                 catchmentsMuids = catchTable.GetMUIDs();
             }
             else
