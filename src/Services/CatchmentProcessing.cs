@@ -127,11 +127,11 @@ namespace LANNOLOR.Amelia.Tools.Services
                                 foreach (string component in compList.Keys)
                                 {
                                     // FRC
-                                    double constan = compList[component][i];
+                                    double constant = compList[component][i];
                                     // With components, each fraction is an area-weighted sum; e.g.
                                     // 30 m² at 0.5 plus 70 m² at 0.1 gives 22, divided by dSum 100
                                     // below to 0.22.
-                                    FRCs[j] = FRCs[j] + dFRC * constan;
+                                    FRCs[j] = FRCs[j] + dFRC * constant;
                                     j++;
                                 }
                             }
@@ -176,7 +176,7 @@ namespace LANNOLOR.Amelia.Tools.Services
                             string catchmentComponentMuid;
                             if (catchComponentRows.Count <= 0)
                             {
-                                LANNOLOR.Amelia.DataModule.Interface.Services.IMUData mUData = swqTable.CreateRowData(null);
+                                IMUData mUData = swqTable.CreateRowData(null);
                                 swqTable.Insert(mUData);
                                 catchmentComponentMuid = mUData.MUID;
                             }
