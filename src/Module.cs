@@ -26,9 +26,9 @@ namespace LANNOLOR.Amelia.Tools
             base.Load();
             // Each Load adds a new child work item under the root, so the controller's items live
             // in their own container and are disposed with it rather than with the root.
-            var myModuleController = _rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>();
+            var moduleWorkItem = _rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>();
             // Run is called only after the work item exists.
-            myModuleController.Controller.Run();
+            moduleWorkItem.Controller.Run();
         }        
     }
 
