@@ -1182,7 +1182,7 @@ namespace LANNOLOR.Amelia.Tools
         }
 
         [CommandHandler(Commands.ToolLoadShowDisconnectedCommand)]
-        public void toolLoadShow_ItemClick(object sender, EventArgs e)
+        public void toolLoadDisconnectedShow_ItemClick(object sender, EventArgs e)
         {
             ICatchmentUtils catchmentUtils = WorkItem.Services.Get<ICatchmentUtils>();
             catchmentUtils.SelectLoadsConnectInfo(WorkItem, false);
